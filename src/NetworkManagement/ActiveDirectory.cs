@@ -67,7 +67,7 @@ namespace NetworkManagement
             }
             catch (Exception e)
             {
-                return e.Data.ToString();
+                return e.Message;
             }
         }
 
@@ -89,14 +89,15 @@ namespace NetworkManagement
                 NewUser.Properties["sAMAccountName"].Add(user.getUserName());               //Logon name/ AD username
                 NewUser.Properties["userPrincipalName"].Add(user.getUserName() + "@" + Domain); //username@domain       
                 NewUser.Properties["description"].Add(user.getDescription());               //description
-                NewUser.Properties["homeDrive"].Add("H:");                                  //Home Drivve
+                NewUser.Properties["homeDrive"].Add(user.getHomeDriveLetter());           //Home Drivve
                 NewUser.Properties["HomeDirectory"].Add(user.getHomeFolderLocation());       //Home/Profile Folder Location
-                NewUser.Invoke("SetPassword", Password);                                    //Set Password
                 NewUser.Properties["scriptPath"].Add(user.getLogonScript());                //Logon Scripts
 
          
 
                 NewUser.CommitChanges();
+                // The new user must exist in the directory before SetPassword can act on it.
+                NewUser.Invoke("SetPassword", Password);                                    //Set Password
 
                 NewUser.Close();
 
@@ -109,7 +110,7 @@ namespace NetworkManagement
             }
             catch (Exception e)
             {
-                ReturnValue = e.Data.ToString();
+                ReturnValue = e.Message;
             }
             return ReturnValue;
         }
@@ -342,10 +343,11 @@ namespace NetworkManagement
             //shutdown -m "\\ComputerName" -s
 
             //*-¬ Create BAT file to shutdown follow function ¬-*\\
+            // An existing file is replaced, so the script holds only the listed computers.
+            System.IO.File.Delete(SavePath);
             foreach (string PC in ComputerList)
             {
-                // Writes one line per computer: "PC01" becomes shutdown -m "\\PC01" -s. The file
-                // is appended to, so any lines already in it are kept.
+                // Writes one line per computer: "PC01" becomes shutdown -m "\\PC01" -s.
                 Text.Append("shutdown -m \"\\\\" + PC + "\" -s", SavePath);
             }            
         }

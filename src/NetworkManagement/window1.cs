@@ -145,6 +145,9 @@ namespace NetworkManagement
                 AD.ScriptComputerShutDown(ComputerList, SavePath);
                     
                 //*-¬ Show message to admin ¬-*\\
+                // A closed window cannot be shown again, so each script gets a new message window.
+                Out.Close();
+                Out = new Printer_Installer.ScreenMessage();
                 Out.Text.Text = "Script saved at " + SavePath;
                 Out.Show();
                 // Cleared so another script needs a fresh enumeration.
