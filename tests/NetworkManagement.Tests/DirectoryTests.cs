@@ -21,7 +21,7 @@ namespace NetworkManagement.Tests
 
         public StandInDomainController()
         {
-            string Root = AppDomain.CurrentDomain.BaseDirectory;
+            string Root = Path.GetDirectoryName(typeof(StandInDomainController).Assembly.Location);
             while (!File.Exists(Path.Combine(Root, "stubs", "ldap", "server.js")))
                 Root = Path.GetDirectoryName(Root.TrimEnd(Path.DirectorySeparatorChar));
 
@@ -43,7 +43,6 @@ namespace NetworkManagement.Tests
         public void Dispose()
         {
             Node.Kill();
-            Node.WaitForExit();
         }
     }
 
