@@ -25,9 +25,9 @@ namespace NetworkManagement
         {
             //*-¬ AD connect function for simple connections ¬-*\\
 
+            DirectoryEntry ConnectEntry = null;
             try
             {
-                DirectoryEntry ConnectEntry;
                 ConnectEntry= new DirectoryEntry(strPath);
                 ConnectEntry.Username = "administrator";
                 ConnectEntry.Password = AdminPswd;
@@ -37,19 +37,22 @@ namespace NetworkManagement
             }
             catch
             {
+                if (ConnectEntry != null)
+                    ConnectEntry.Dispose();
                 return null;
             }
         }
         
         public string AddAttributeToAD(string Domain, string Address, string AttributeToSet, string InputToStore, string AdminPswd, DirectoryEntry ADConnection, string Pswd)
         {
+            DirectoryEntry User = null;
             try
             {
                 // The part of the DN before the first ",DC=" is used as the relative name, and the
                 // match is case-sensitive. "CN=Jo,OU=Staff,DC=example,DC=com" gives
                 // "CN=Jo,OU=Staff".
                 string Usercn = Address.Substring(0, Address.IndexOf(",DC="));
-                DirectoryEntry User = ADConnection.Children.Find(Usercn, "user");
+                User = ADConnection.Children.Find(Usercn, "user");
 
                 User.Username = "administrator";
                 User.Password = AdminPswd;
@@ -67,6 +70,8 @@ namespace NetworkManagement
             }
             catch (Exception e)
             {
+                if (User != null)
+                    User.Close();
                 return e.Message;
             }
         }
@@ -110,6 +115,8 @@ namespace NetworkManagement
             }
             catch (Exception e)
             {
+                if (NewUser != null)
+                    NewUser.Close();
                 ReturnValue = e.Message;
             }
             return ReturnValue;
@@ -135,20 +142,28 @@ namespace NetworkManagement
         }
 
         /// <summary>
-        /// Sets bit 0x2 and keeps all other flags, so 512 becomes 514.
+        /// Sets bit 0x2 and keeps all other flags, so 512 becomes 514. If the bind fails, nothing
+        /// happens.
         /// </summary>
         public void DisableUserAccount(string LDAPUserPath, string AdminPassword)
         {
             DirectoryEntry User = Connect(LDAPUserPath, AdminPassword);
+            if (User == null)
+                return;
             
-            //On Bitwise status 0x02 to disable user account
-            int exp = (int)User.Properties["userAccountControl"].Value;
-            User.Properties["userAccountControl"].Value = exp | 0x2;
-            User.CommitChanges();
+            try
+            {
+                //On Bitwise status 0x02 to disable user account
+                int exp = (int)User.Properties["userAccountControl"].Value;
+                User.Properties["userAccountControl"].Value = exp | 0x2;
+                User.CommitChanges();
 
-            User.RefreshCache();
-
-            User.Close();
+                User.RefreshCache();
+            }
+            finally
+            {
+                User.Close();
+            }
         }
 
         /// <summary>
@@ -171,7 +186,7 @@ namespace NetworkManagement
             }
             catch
             {
-
+                Group.Close();
             }
         }
 
@@ -198,7 +213,8 @@ namespace NetworkManagement
         public SearchResultCollection EnumerateUsers(DirectoryEntry ADConnection)
         {
             //*-¬ Enumerate users ¬-*\\
-            string UserSearch = "(&(objectClass=User))";
+            // Computer objects also carry the user class, so they are left out.
+            string UserSearch = "(&(objectClass=User)(!(objectClass=Computer)))";
             SearchResultCollection Users = SearchAD(UserSearch, ADConnection);
             return Users;
         }
@@ -207,19 +223,26 @@ namespace NetworkManagement
         {
             //*-¬ Connect to group ¬-*\\
             DirectoryEntry Group = Connect(Strgrp, AdminPassword);
+            if (Group == null)
+                return;
 
             //*-¬ Remove users from group ¬-*\\
-            foreach (string User in Users)
-            {                
-                // Each removal is committed on its own, so earlier removals stay if a later one
-                // fails.
-                Group.Properties["member"].Remove(User);
-                Group.CommitChanges();
-                Group.RefreshCache();
+            try
+            {
+                foreach (string User in Users)
+                {                
+                    // Each removal is committed on its own, so earlier removals stay if a later one
+                    // fails.
+                    Group.Properties["member"].Remove(User);
+                    Group.CommitChanges();
+                    Group.RefreshCache();
+                }
             }
-
-            //*-¬ Close connection ¬-*\\
-            Group.Close();
+            finally
+            {
+                //*-¬ Close connection ¬-*\\
+                Group.Close();
+            }
         }
 
         /// <summary>
@@ -260,6 +283,10 @@ namespace NetworkManagement
             {
                 return "Error";
             }
+            finally
+            {
+                AdConn.Dispose();
+            }
         }
         #endregion
 
@@ -284,7 +311,8 @@ namespace NetworkManagement
             //*-¬ Convert Domain String ¬-*\\
             //Convert from example.com to dc=example,dc=com
 
-            int Length = Domain.Length;
+            // Trailing dots (the DNS root, as in "example.com.") are left out.
+            int Length = Domain.TrimEnd('.').Length;
             int i = 0;
             string CurrentChar;
             string NewStr = "dc=";
@@ -330,7 +358,7 @@ namespace NetworkManagement
         {
             //Convert from Domain\\Surname, Firstname to Domain Firstname
             string Domain = Username.Substring(0, Username.IndexOf("\\"));
-            string FirstName = Username.Substring(Username.IndexOf(", ") + 2, ((Username.IndexOf(",OU=")) - (Domain.Length + 3)));
+            string FirstName = Username.Substring(Username.IndexOf(", ") + 2, ((Username.IndexOf(",OU=")) - (Username.IndexOf(", ") + 2)));
             Username = Domain + " " + FirstName;
 
             return Username;

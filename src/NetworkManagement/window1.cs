@@ -120,6 +120,7 @@ namespace NetworkManagement
                 string CN = PathRAW.Substring(PathRAW.IndexOf("CN=") + 3, (PathRAW.IndexOf(",")) - (PathRAW.IndexOf("CN=") +3));
                 lstComputers.Items.Add(CN);
             }
+            ComputersFound.Dispose();
         }
 
         private void cmdRemoveCompFromList_Click(object sender, RoutedEventArgs e)

@@ -100,6 +100,7 @@ namespace NetworkManagement.Tests
             Assert.Contains(Paths, p => p.Contains("CN=Jo Smith,CN=Users"));
             Assert.Contains(Paths, p => p.Contains("CN=Sam Brown,CN=Users"));
             Assert.Contains(Paths, p => p.Contains("CN=Administrator,CN=Users"));
+            Assert.DoesNotContain(Paths, p => p.Contains("CN=PC01,CN=Computers"));
         }
 
         [Fact]
@@ -113,6 +114,28 @@ namespace NetworkManagement.Tests
 
             AD.RemoveUsersFromGroup(new ArrayList { Sam }, GroupPath, Password);
             Assert.Equal(new[] { "CN=Jo Smith,CN=Users,DC=example,DC=com" }, Members(GroupPath));
+        }
+
+        [Fact]
+        public void WrongPasswordIsNotAnError()
+        {
+            AD.DisableUserAccount("LDAP://" + Server + "/CN=Jo Smith,CN=Users,DC=example,DC=com", "wrong");
+            AD.RemoveUsersFromGroup(new ArrayList { "CN=Jo Smith,CN=Users,DC=example,DC=com" }, "LDAP://" + Server + "/" + Group, "wrong");
+        }
+
+        [Fact]
+        public void FailuresReturnTheErrorMessage()
+        {
+            DirectoryEntry ADConnection = AD.Connect(DomainPath(), Password);
+            userAccountDetails User = new userAccountDetails();
+            User.SetUsername("newuser");
+            string Added = AD.ADDUsers(User, ADConnection, "example.com");
+            string Attribute = AD.AddAttributeToAD("example.com", "CN=Jo Smith", "SetPassword", "x", Password, ADConnection, "");
+            ADConnection.Close();
+
+            // The stand-in does not add entries, and "CN=Jo Smith" has no ",DC=" to cut at.
+            Assert.Equal("Connect Error", Added);
+            Assert.StartsWith("Length cannot be less than zero", Attribute);
         }
 
         string[] Members(string GroupPath)

@@ -34,6 +34,7 @@ namespace NetworkManagement.Tests
             Assert.Equal("PC01", AD.GetShortComputerName("PC01.example.local"));
             Assert.Equal("PC01", AD.GetShortComputerName("PC01"));
             Assert.Equal("CN=Smith John", AD.ReturnUsername_FromLdapPath("CN=Smith\\, John,OU=Staff,DC=example,DC=com"));
+            Assert.Equal("EXAMPLE John", AD.ReturnUsername_FromLdapPath("EXAMPLE\\Smith, John,OU=Staff,DC=example,DC=com"));
         }
 
         [Fact]
