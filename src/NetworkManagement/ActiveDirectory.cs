@@ -276,8 +276,8 @@ namespace NetworkManagement
             {
                 // Only errors from sending the request are caught; a bind failure above propagates
                 // to the caller.
-                ModifyResponse DirRes = (ModifyResponse)AdConn.SendRequest(DirReq);
-                return "Sucessful: Tombstone life length is now " + Days.ToString() + " days";
+                AdConn.SendRequest(DirReq);
+                return "Sucessful: Tombstone life length is now " + Days + " days";
             }
             catch (Exception)
             {

@@ -23,7 +23,7 @@ namespace NetworkManagement
             
             if (Result == System.Windows.Forms.DialogResult.OK)
             {
-                FileName = OpenFileDialog.FileName.ToString();
+                FileName = OpenFileDialog.FileName;
                 return FileName;
             }
             else if (Result == System.Windows.Forms.DialogResult.Cancel)
@@ -57,7 +57,7 @@ namespace NetworkManagement
             
             if (SaveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string FileName = SaveFileDialog.FileName.ToString();
+                string FileName = SaveFileDialog.FileName;
                 return FileName;
             }
             else

@@ -34,7 +34,7 @@ namespace NetworkManagement
                 // GetAllNetworkInterfaces lists them. Adapters that are down are included.
                 if (Properties.DnsSuffix != "")
                 {
-                    return Properties.DnsSuffix.ToString();
+                    return Properties.DnsSuffix;
                 }
             }
             // Fallback when no adapter has a suffix.

@@ -38,8 +38,8 @@ namespace NetworkManagement
             // connect; any other caption disconnects.
             if (cmdConnect.Content.ToString().ToUpper() == "CONNECT")
             {
-                string DC = AD.DotToDC(txtDomain.Text.ToString());  //Convert from example.com to dc=example,dc=com
-                ADConnection = AD.Connect("LDAP://" + txtServerName.Text + "/" + DC, txtPassword.Password.ToString());
+                string DC = AD.DotToDC(txtDomain.Text);  //Convert from example.com to dc=example,dc=com
+                ADConnection = AD.Connect("LDAP://" + txtServerName.Text + "/" + DC, txtPassword.Password);
                 // Connect returns null on any failure, such as wrong credentials or an unreachable
                 // server.
                 if (ADConnection == null)
@@ -116,7 +116,7 @@ namespace NetworkManagement
             
             foreach (SearchResult Computer in ComputersFound)
             {
-                string PathRAW = Computer.Path.ToString();
+                string PathRAW = Computer.Path;
                 string CN = PathRAW.Substring(PathRAW.IndexOf("CN=") + 3, (PathRAW.IndexOf(",")) - (PathRAW.IndexOf("CN=") +3));
                 lstComputers.Items.Add(CN);
             }
